@@ -19,20 +19,23 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             // Get System.Web.FileChangesMonitor
             PropertyInfo propInfo = typeof(HttpRuntime).GetProperty("FileChangesMonitor",
                 BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-            // The property, field and method names are internal to System.Web; if any lookup
-            // returns null, the following call throws and startup fails.
-            object obj = propInfo.GetValue(null, null);
+            // The property, field and method names are internal to System.Web. Mono's System.Web
+            // has no FileChangesMonitor, and nothing to stop then.
+            if (propInfo != null)
+            {
+                object obj = propInfo.GetValue(null, null);
 
-            // Get DirectoriesMonitor
-            FieldInfo fieldInfo = obj.GetType().GetField("_dirMonSubdirs",
-                BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.NonPublic);
-            object dirObj = fieldInfo.GetValue(obj);
+                // Get DirectoriesMonitor
+                FieldInfo fieldInfo = obj.GetType().GetField("_dirMonSubdirs",
+                    BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.NonPublic);
+                object dirObj = fieldInfo.GetValue(obj);
 
-            // Call StopMonitoring
-            MethodInfo methodInfo = dirObj.GetType().GetMethod("StopMonitoring",
-                 BindingFlags.NonPublic | BindingFlags.Instance);
-            // StopMonitoring takes no arguments, so an empty argument array is passed.
-            methodInfo.Invoke(dirObj, new object[] { } );
+                // Call StopMonitoring
+                MethodInfo methodInfo = dirObj.GetType().GetMethod("StopMonitoring",
+                     BindingFlags.NonPublic | BindingFlags.Instance);
+                // StopMonitoring takes no arguments, so an empty argument array is passed.
+                methodInfo.Invoke(dirObj, new object[] { } );
+            }
             log.Info("Application_Start");
         }
 

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="Selnomex.Dranelia.DocumentumRemotingLayer.Global" %>

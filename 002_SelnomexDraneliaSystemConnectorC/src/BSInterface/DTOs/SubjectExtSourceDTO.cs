@@ -1,0 +1,6 @@
+namespace Selnomex.Dranelia.BSInterface.DTOs
+{
+    public class SubjectExtSourceDTO
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Selnomex.Dranelia.BSInterface
+{
+    /// <summary>
+    /// The login a connector call runs under.
+    /// </summary>
+    public class LoginContext
+    {
+    }
+}

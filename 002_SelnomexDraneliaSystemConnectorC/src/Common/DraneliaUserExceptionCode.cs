@@ -1,0 +1,8 @@
+namespace Selnomex.Dranelia.Common
+{
+    public enum DraneliaUserExceptionCode
+    {
+        DocPermissionError,
+        UnknownUsefulToUserInformation
+    }
+}

@@ -1,0 +1,6 @@
+namespace Selnomex.Dranelia.SystemConnectorCommon.DTOs
+{
+    public class UserLoginDetails
+    {
+    }
+}

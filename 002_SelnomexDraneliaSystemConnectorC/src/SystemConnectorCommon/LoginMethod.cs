@@ -1,0 +1,6 @@
+namespace Selnomex.Dranelia.SystemConnectorCommon
+{
+    public enum LoginMethod
+    {
+    }
+}
