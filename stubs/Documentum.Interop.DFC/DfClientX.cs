@@ -45,7 +45,9 @@ namespace Documentum.Interop.DFC
     {
         static DfLoginInfo() { DfComIdentity.Register(); }
 
-        internal string User, Password, Domain;
+        internal string User { get; private set; }
+        internal string Password { get; private set; }
+        internal string Domain { get; private set; }
 
         public void setUser(string u) { User = u; }
         public void setPassword(string p) { Password = p; }

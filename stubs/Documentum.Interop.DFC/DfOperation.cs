@@ -141,10 +141,14 @@ namespace Documentum.Interop.DFC
     {
         static DfOperationNode() { DfComIdentity.Register(); }
 
-        internal readonly DfObject Object;
-        internal string FilePath, Format, FormatName, VersionLabels, NewObjectId;
-        internal bool RetainLock;
-        internal int CheckinVersion;
+        internal DfObject Object { get; private set; }
+        internal string FilePath { get; set; }
+        internal string Format { get; set; }
+        internal string FormatName { get; private set; }
+        internal string VersionLabels { get; private set; }
+        internal string NewObjectId { get; set; }
+        internal bool RetainLock { get; private set; }
+        internal int CheckinVersion { get; private set; }
 
         internal DfOperationNode(DfObject obj) { Object = obj; }
 

@@ -12,8 +12,8 @@ namespace Documentum.Interop.DFC
 
         private static int count;
         private readonly string id = "s" + Interlocked.Increment(ref count);
-        internal readonly Docbase Db;
-        internal readonly Record User;
+        internal Docbase Db { get; private set; }
+        internal Record User { get; private set; }
 
         internal DfSession(Docbase db, Record user)
         {

@@ -587,6 +587,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                     sObj = (IDfSysObject)session.getObject(annId);
                     sObj.destroy();
                     log.Info("Removed note object with id " + annId1 + " and relation object id " + relationId);
+                    return true;
                 }
                 catch (Exception ex1) {
                     log.Error(string.Format("Unable to delete annotation annot_id {0} from relation {1}  as the annotation has been deleted. Manually remove the relation {1}", annId1, relationId), ex1);
