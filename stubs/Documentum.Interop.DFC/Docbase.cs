@@ -229,11 +229,11 @@ namespace Documentum.Interop.DFC
         }
 
         /// <summary>
-        /// The values of a repeating attribute (a single value counts as a list of one).
+        /// A copy of the values of a repeating attribute (a single value counts as a list of one).
         /// </summary>
         internal List<object> List(string name)
         {
-            return Values.List(Get(name));
+            return new List<object>(Values.List(Get(name)));
         }
 
         internal Record Copy()
@@ -241,8 +241,7 @@ namespace Documentum.Interop.DFC
             var copy = new Record(Type);
             lock (Docbase.Sync)
             {
-                foreach (var a in attrs)
-                    copy.attrs[a.Key] = a.Value is List<object> ? new List<object>((List<object>)a.Value) : a.Value;
+                foreach (var a in attrs) copy.attrs[a.Key] = Values.Copy(a.Value);
             }
             return copy;
         }
@@ -266,6 +265,16 @@ namespace Documentum.Interop.DFC
             if (v is int) return (int)v;
             int i;
             return int.TryParse(Str(v), NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? i : 0;
+        }
+
+        /// <summary>
+        /// The value itself, or a new list with the same values, so that it no longer changes with
+        /// the object.
+        /// </summary>
+        internal static object Copy(object v)
+        {
+            var list = v as List<object>;
+            return list == null ? v : new List<object>(list);
         }
 
         internal static object Scalar(object v)

@@ -183,13 +183,13 @@ namespace Documentum.Interop.DFC
                     var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     if (Star)
                     {
-                        foreach (string name in g[0][0].Names) row[name] = g[0][0].Get(name);
+                        foreach (string name in g[0][0].Names) row[name] = Values.Copy(g[0][0].Get(name));
                     }
                     foreach (Item item in Items)
                     {
-                        row[item.Name] = item.Max
+                        row[item.Name] = Values.Copy(item.Max
                             ? g.Select(item.Value).Aggregate((a, b) => Values.Compare(a, b) >= 0 ? a : b)
-                            : item.Value(g[0]);
+                            : item.Value(g[0]));
                     }
                     result.Add(row);
                 }
