@@ -1,6 +1,5 @@
 // Stand-in for a DFC session: one user on one docbase.
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -71,7 +70,7 @@ namespace Documentum.Interop.DFC
         {
             lock (Docbase.Sync)
             {
-                Record user = Db.Objects.FirstOrDefault(u => Db.IsType(u.Type, "dm_user") && u.Str("user_os_name") == userOSName &&
+                Record user = Db.User(u => u.Str("user_os_name") == userOSName &&
                     (string.IsNullOrEmpty(userOSDomain) || string.Equals(u.Str("user_os_domain"), userOSDomain, StringComparison.OrdinalIgnoreCase)));
                 return user == null ? null : new DfObject(this, user, true);
             }
@@ -91,8 +90,7 @@ namespace Documentum.Interop.DFC
             {
                 if (User.Int("user_privileges") != 16)
                     throw new COMException("[DM_SESSION_E_TICKET]error: user " + UserName + " is not a superuser");
-                Record user = Db.Objects.FirstOrDefault(u => Db.IsType(u.Type, "dm_user") &&
-                    (u.Str("user_name") == userName || u.Str("user_os_name") == userName || u.Str("user_login_name") == userName));
+                Record user = Db.User(u => u.Str("user_name") == userName || u.Str("user_os_name") == userName || u.Str("user_login_name") == userName);
                 if (user == null) throw new COMException("[DM_USER_E_NOT_FOUND]error: user " + userName + " does not exist");
                 return Db.NewTicket(user);
             }

@@ -90,14 +90,9 @@ namespace Documentum.Interop.DFC
             Objects.Add(r);
         }
 
-        internal Record Find(string id)
-        {
-            return Objects.FirstOrDefault(o => o.Id == id);
-        }
-
         internal Record Get(string id)
         {
-            Record r = Find(id);
+            Record r = Objects.FirstOrDefault(o => o.Id == id);
             if (r == null) throw new COMException("[DM_API_E_EXIST]error: object " + id + " does not exist");
             return r;
         }
@@ -130,7 +125,12 @@ namespace Documentum.Interop.DFC
 
         internal Record User(string userName)
         {
-            return OfType("dm_user").FirstOrDefault(u => u.Str("user_name") == userName);
+            return User(u => u.Str("user_name") == userName);
+        }
+
+        internal Record User(Func<Record, bool> match)
+        {
+            return OfType("dm_user").FirstOrDefault(match);
         }
 
         internal Record Format(string name)
@@ -146,7 +146,7 @@ namespace Documentum.Interop.DFC
         {
             lock (Sync)
             {
-                Record user = OfType("dm_user").FirstOrDefault(u => u.Str("user_login_name") == login || u.Str("user_os_name") == login);
+                Record user = User(u => u.Str("user_login_name") == login || u.Str("user_os_name") == login);
                 Record ticketUser;
                 if (user == null || string.IsNullOrEmpty(password) ||
                     (user.Str("user_password") != password && !(tickets.TryGetValue(password, out ticketUser) && ticketUser == user)))
