@@ -47,11 +47,13 @@ namespace Documentum.Interop.DFC
 
         internal string User { get; private set; }
         internal string Password { get; private set; }
-        internal string Domain { get; private set; }
 
         public void setUser(string u) { User = u; }
         public void setPassword(string p) { Password = p; }
-        public void setDomain(string d) { Domain = d; }
+        /// <summary>
+        /// The stand-in's users log in without a domain.
+        /// </summary>
+        public void setDomain(string d) { }
     }
 
     internal sealed class DfSessionManager : DfComObject, IDfSessionManager

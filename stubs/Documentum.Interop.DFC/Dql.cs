@@ -212,7 +212,7 @@ namespace Documentum.Interop.DFC
                     .Select(o => o.Str("component_id")));
                 found = found.Where(o => o.Id == s.DocumentId || components.Contains(o.Str("i_chronicle_id")));
             }
-            return found.ToList();
+            return found;
         }
 
         private Select SelectBody()
