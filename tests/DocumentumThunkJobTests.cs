@@ -73,7 +73,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
         [Test]
         public void GetDocbaseNamesListsTheSeededDocbases()
         {
-            CollectionAssert.AreEqual(new[] { Docbase }, thunk.GetDocbaseNames());
+            CollectionAssert.AreEqual(new[] { Docbase, "legacy" }, thunk.GetDocbaseNames());
         }
 
         [Test]
@@ -82,10 +82,12 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             string sessionId = Login("jsmith");
             Assert.IsTrue(thunk.IsValidLoginSession(sessionId));
             Assert.AreEqual("user_login_name", thunk.UserNameField(sessionId));
-            Assert.AreEqual("user_os_name", thunk.UserNameField(Login("mbrown")));
+            Assert.AreEqual("user_login_name", thunk.UserNameField(Login("mbrown")));
+            Assert.AreEqual("user_os_name", thunk.UserNameField(thunk.LoginUser("alee", "alee-secret", "legacy", "")));
             thunk.Logout(sessionId);
             Assert.IsFalse(thunk.IsValidLoginSession(sessionId));
             Assert.IsNull(thunk.LoginUser("jsmith", "wrong", Docbase, ""));
+            Assert.IsNull(thunk.LoginUser("olduser", "olduser-secret", Docbase, ""));
         }
 
         [Test]
@@ -117,7 +119,8 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             string sessionId = Login("jsmith");
             Assert.IsEmpty(thunk.FindUser(sessionId, Docbase, "user_name", "old%", false));
             Assert.IsFalse(thunk.FindUser(sessionId, Docbase, "user_name", "old%", true).Single().Active);
-            Assert.AreEqual("mbrown", thunk.FindUser(Login("mbrown"), Docbase, "user_name", "Mary%", false).Single().SubjectRef);
+            Assert.AreEqual("mbrown", thunk.FindUser(sessionId, Docbase, "user_name", "Mary%", false).Single().SubjectRef);
+            Assert.AreEqual("thart", thunk.FindUser(thunk.LoginUser("alee", "alee-secret", "legacy", ""), "legacy", "user_name", "tom%", false).Single().SubjectRef);
             Assert.Throws<ArgumentException>(() => thunk.FindUser(sessionId, Docbase, "user_name) or (1", "%", false));
         }
 
@@ -225,6 +228,18 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             Assert.AreEqual("Specification, revised.",
                 Encoding.UTF8.GetString(thunk.GetFileContent(sessionId, Docbase, newId, "view", null, null).Data));
             Assert.AreEqual("reviewed by Mary", Query("select log_entry from dm_document where r_object_id = '" + newId + "'", "log_entry").Single());
+
+            // 1.0 is no longer the latest, so it checks in on a branch; 1.1 keeps its label.
+            Func<string, string, string> checkin = (id, version) =>
+            {
+                thunk.GetFileContent(sessionId, Docbase, id, "checkout", null, sessionId);
+                return thunk.GetFileInfo(sessionId, thunk.CheckinDocument(sessionId, Docbase, id, 1, Text(version), null, null, null), null).VersionLabels[0];
+            };
+            Assert.AreEqual("1.0.1.0", checkin("0900000000000004", "branch one"));
+            Assert.AreEqual("1.0.2.0", checkin("0900000000000004", "branch two"));
+            Assert.AreEqual(newId, thunk.GetFileInfo(sessionId, newId, "1.1").VersionObjectId);
+            string branch = thunk.GetFileInfo(sessionId, newId, "1.0.1.0").VersionObjectId;
+            Assert.AreEqual("1.0.1.1", checkin(branch, "branch one, revised"));
         }
 
         [Test]
@@ -234,6 +249,8 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             Assert.AreEqual("", thunk.HasUserRequiredPermissionOnDocument(sessionId, Plan, "Mary Brown", 3));
             Assert.AreEqual("The user Mary Brown cannot version the document plan",
                 thunk.HasUserRequiredPermissionOnDocument(sessionId, Plan, "Mary Brown", 5));
+            Assert.AreEqual("The user Mary Brown cannot write the document plan",
+                thunk.HasUserRequiredPermissionOnDocument(sessionId, Plan, "Mary Brown", 6));
         }
 
         [Test]

@@ -145,7 +145,7 @@ namespace Documentum.Interop.DFC
         }
 
         public string getName() { return r.Str("r_type_name"); }
-        public bool hasAttr(string attrName) { return r.Has(attrName); }
+        public bool hasAttr(string attrName) { lock (Docbase.Sync) return session.Db.TypeHasAttr(r.Type, attrName); }
         public string getUserName() { return r.Str("user_name"); }
         public string getDOSExtension() { return r.Str("dos_extension"); }
         public string getMIMEType() { return r.Str("mime_type"); }

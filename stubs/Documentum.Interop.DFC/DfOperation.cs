@@ -101,27 +101,40 @@ namespace Documentum.Interop.DFC
         }
 
         /// <summary>
-        /// Stores the file as a new version of the same chronicle: the implicit label is the next
-        /// major (checkin version 0) or minor one, the symbolic labels those given or CURRENT,
-        /// taken off the older versions.
+        /// Stores the file as a new version of the same chronicle, the symbolic labels those given
+        /// or CURRENT, taken off the other versions. The implicit label: from a version that is
+        /// not the latest on its branch, a new branch (1.0 gives 1.0.1.0, then 1.0.2.0); else the
+        /// next major (checkin version 0) or the next minor (1.1 gives 1.2, 1.0.1.0 gives 1.0.1.1).
+        /// Only the version checked in stops being the latest.
         /// </summary>
         private static void Checkin(DfOperationNode node, Docbase db, string user)
         {
             Record old = node.Object.Record;
             byte[] data = File.ReadAllBytes(node.FilePath);
-            string[] numbers = Values.Str(old.List("r_version_label").FirstOrDefault()).Split('.');
-            int major = int.Parse(numbers[0]), minor = numbers.Length > 1 ? int.Parse(numbers[1]) : 0;
-            string implicitLabel = node.CheckinVersion == 0 ? (major + 1) + ".0" : major + "." + (minor + 1);
+            List<Record> versions = db.Versions(old.Str("i_chronicle_id"));
+            string oldLabel = Values.Str(old.List("r_version_label").FirstOrDefault());
+            string[] numbers = oldLabel.Split('.');
+            string implicitLabel;
+            if (false.Equals(old.Get("i_latest_flag")))
+            {
+                int branch = 1;
+                while (versions.Any(v => Values.Str(v.List("r_version_label").FirstOrDefault()) == oldLabel + "." + branch + ".0")) branch++;
+                implicitLabel = oldLabel + "." + branch + ".0";
+            }
+            else if (node.CheckinVersion == 0) implicitLabel = (int.Parse(numbers[0]) + 1) + ".0";
+            else
+            {
+                numbers[numbers.Length - 1] = (int.Parse(numbers[numbers.Length - 1]) + 1).ToString();
+                implicitLabel = string.Join(".", numbers);
+            }
             List<string> labels = (node.VersionLabels ?? "").Split(',').Select(l => l.Trim()).Where(l => l.Length > 0).ToList();
             if (labels.Count == 0) labels.Add("CURRENT");
 
             Record version = old.Copy();
             version.Set("r_object_id", db.NewId());
-            foreach (Record v in db.Versions(old.Str("i_chronicle_id")))
-            {
+            foreach (Record v in versions)
                 v.Set("r_version_label", v.List("r_version_label").Where(l => !labels.Contains(Values.Str(l))).ToList());
-                v.Set("i_latest_flag", false);
-            }
+            old.Set("i_latest_flag", false);
             old.Set("r_lock_owner", "");
             version.Set("r_version_label", new[] { implicitLabel }.Concat(labels).Cast<object>().ToList());
             version.Set("i_latest_flag", true);

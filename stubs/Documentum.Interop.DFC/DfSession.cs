@@ -82,13 +82,14 @@ namespace Documentum.Interop.DFC
         }
 
         /// <summary>
-        /// Only a superuser (user_privileges 16) gets a ticket, good for logging in as the user.
+        /// Only a superuser (the user_privileges bit 16) gets a ticket, good for logging in as the
+        /// user.
         /// </summary>
         public string getLoginTicketForUser(string userName)
         {
             lock (Docbase.Sync)
             {
-                if (User.Int("user_privileges") != 16)
+                if (!Docbase.IsSuperuser(User))
                     throw new COMException("[DM_SESSION_E_TICKET]error: user " + UserName + " is not a superuser");
                 Record user = Db.User(u => u.Str("user_name") == userName || u.Str("user_os_name") == userName || u.Str("user_login_name") == userName);
                 if (user == null) throw new COMException("[DM_USER_E_NOT_FOUND]error: user " + userName + " does not exist");

@@ -140,7 +140,8 @@ namespace Documentum.Interop.DFC
 
         /// <summary>
         /// Checks a login name (user_login_name or user_os_name) against the user's password
-        /// attribute or a login ticket issued for the user; throws when they fail.
+        /// attribute or a login ticket issued for the user; throws when they fail or the user is
+        /// not active (user_state other than 0).
         /// </summary>
         internal Record Authenticate(string login, string password)
         {
@@ -148,7 +149,7 @@ namespace Documentum.Interop.DFC
             {
                 Record user = User(u => u.Str("user_login_name") == login || u.Str("user_os_name") == login);
                 Record ticketUser;
-                if (user == null || string.IsNullOrEmpty(password) ||
+                if (user == null || string.IsNullOrEmpty(password) || user.Int("user_state") != 0 ||
                     (user.Str("user_password") != password && !(tickets.TryGetValue(password, out ticketUser) && ticketUser == user)))
                     throw new COMException("[DM_SESSION_E_AUTHENTICATION]error: authentication failed for user " + login + " on docbase " + Name);
                 return user;
@@ -168,8 +169,25 @@ namespace Documentum.Interop.DFC
         /// </summary>
         internal static int Permit(Record obj, Record user)
         {
-            if (user.Int("user_privileges") == 16) return 7;
+            if (IsSuperuser(user)) return 7;
             return obj.Str("owner_name") == user.Str("user_name") ? obj.Int("owner_permit") : obj.Int("world_permit");
+        }
+
+        /// <summary>
+        /// user_privileges is a set of bits; 16 is the superuser's.
+        /// </summary>
+        internal static bool IsSuperuser(Record user)
+        {
+            return (user.Int("user_privileges") & 16) != 0;
+        }
+
+        /// <summary>
+        /// True when an object of the type carries the attribute: the attributes of a type are
+        /// those its objects in the docbase have.
+        /// </summary>
+        internal bool TypeHasAttr(string type, string name)
+        {
+            return Objects.Any(o => string.Equals(o.Type, type, StringComparison.OrdinalIgnoreCase) && o.Has(name));
         }
 
         /// <summary>

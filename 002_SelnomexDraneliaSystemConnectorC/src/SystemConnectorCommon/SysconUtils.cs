@@ -9,9 +9,13 @@ namespace Selnomex.Dranelia.SystemConnectorCommon
         /// </summary>
         public enum DCTMObjectPerms
         {
+            none = 1,
             browse = 2,
             read = 3,
-            version = 5
+            relate = 4,
+            version = 5,
+            write = 6,
+            delete = 7
         }
 
         public static bool IsActionCheckout(string docAction)
