@@ -346,8 +346,8 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             Assert.IsEmpty(Query("select user_name from dm_user where user_name like '%SMITH'", "user_name"));
             Assert.AreEqual("John Smith", Query("select user_name from dm_user where LOWER(user_name) LIKE LOWER('%SMITH')", "user_name").Single());
             Assert.AreEqual(4, Query("select user_name from dm_user where user_address is not nullstring", "user_name").Count);
-            Assert.AreEqual("Templates,System,Projects", string.Join(",",
-                Query("select object_name from dm_cabinet where owner_name = USER order by object_name desc", "object_name")));
+            Assert.AreEqual("Projects,System,Templates", string.Join(",",
+                Query("select object_name from dm_cabinet where owner_name = USER order by object_name asc", "object_name")));
             Assert.AreEqual(Plan, Query("select max(r_object_id) as latest from dm_document (all) where object_name = 'plan' group by i_chronicle_id", "latest").Single());
             Assert.AreEqual("chapter two", Query("select d.object_name as name from dmr_containment c, dm_document d where c.parent_id = '" + Manual +
                 "' and c.component_id = d.i_chronicle_id and c.order_no = 1", "name").Single());

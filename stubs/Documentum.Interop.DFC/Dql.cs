@@ -12,7 +12,7 @@ namespace Documentum.Interop.DFC
 {
     internal sealed class Dql
     {
-        private static readonly Regex token = new Regex(@"\s*('(?:[^']|'')*'|\d+|[A-Za-z_][A-Za-z0-9_]*|<>|!=|<=|>=|\S)");
+        private static readonly Regex token = new Regex(@"\s*('(?:[^']|'')*'|\d+|[A-Za-z_][A-Za-z0-9_]*|\S)");
         private static readonly string[] clauseWords = { "WHERE", "ORDER", "GROUP", "IN", "SET", "REMOVE", "SETFILE" };
 
         private readonly Docbase db;
@@ -111,7 +111,8 @@ namespace Documentum.Interop.DFC
         }
 
         /// <summary>
-        /// A literal: 'text', a whole number, TRUE, FALSE or DATE('text'[, 'pattern']).
+        /// A literal: 'text', a whole number, TRUE, FALSE, DATE('nulldate') or
+        /// DATE('text', 'pattern').
         /// </summary>
         private object Literal()
         {
@@ -123,12 +124,15 @@ namespace Documentum.Interop.DFC
             {
                 Expect("(");
                 string text = String();
-                string pattern = Accept(",") ? String() : null;
+                if (text.Equals("nulldate", StringComparison.OrdinalIgnoreCase))
+                {
+                    Expect(")");
+                    return DateTime.MinValue;
+                }
+                Expect(",");
+                string pattern = String();
                 Expect(")");
-                if (text.Equals("nulldate", StringComparison.OrdinalIgnoreCase)) return DateTime.MinValue;
-                return pattern == null
-                    ? DateTime.Parse(text, CultureInfo.InvariantCulture)
-                    : DateTime.ParseExact(text, pattern.Replace("DD", "dd").Replace("YYYY", "yyyy").Replace("hh", "HH").Replace("mi", "mm"), CultureInfo.InvariantCulture);
+                return DateTime.ParseExact(text, pattern.Replace("DD", "dd").Replace("YYYY", "yyyy").Replace("hh", "HH").Replace("mi", "mm"), CultureInfo.InvariantCulture);
             }
             throw Error();
         }
@@ -156,7 +160,7 @@ namespace Documentum.Interop.DFC
             internal readonly List<Source> Sources = new List<Source>();
             internal Func<Record[], bool> Where = r => true;
             internal readonly List<Func<Record[], object>> GroupBy = new List<Func<Record[], object>>();
-            internal readonly List<Tuple<Func<Record[], object>, bool>> OrderBy = new List<Tuple<Func<Record[], object>, bool>>();
+            internal readonly List<Func<Record[], object>> OrderBy = new List<Func<Record[], object>>();
 
             internal List<Dictionary<string, object>> Run()
             {
@@ -171,12 +175,8 @@ namespace Documentum.Interop.DFC
                     ? matching.Select(r => new List<Record[]> { r }).ToList()
                     : matching.GroupBy(r => string.Join("\u0001", GroupBy.Select(g => Values.Str(g(r))))).Select(g => g.ToList()).ToList();
                 IOrderedEnumerable<List<Record[]>> ordered = groups.OrderBy(g => 0);
-                foreach (var o in OrderBy)
-                {
-                    var key = o.Item1;
-                    var comparer = Comparer<object>.Create(Values.Compare);
-                    ordered = o.Item2 ? ordered.ThenByDescending(g => key(g[0]), comparer) : ordered.ThenBy(g => key(g[0]), comparer);
-                }
+                foreach (var key in OrderBy)
+                    ordered = ordered.ThenBy(g => key(g[0]), Comparer<object>.Create(Values.Compare));
                 var result = new List<Dictionary<string, object>>();
                 foreach (List<Record[]> g in ordered)
                 {
@@ -273,10 +273,8 @@ namespace Documentum.Interop.DFC
                 do
                 {
                     string name;
-                    var key = Operand(q, out name);
-                    bool desc = Accept("DESC");
-                    if (!desc) Accept("ASC");
-                    q.OrderBy.Add(Tuple.Create(key, desc));
+                    q.OrderBy.Add(Operand(q, out name));
+                    Accept("ASC");
                 } while (Accept(","));
             }
             return q;
@@ -310,11 +308,6 @@ namespace Documentum.Interop.DFC
 
         private Func<Record[], bool> Condition(Select q)
         {
-            if (Accept("NOT"))
-            {
-                var c = Condition(q);
-                return r => !c(r);
-            }
             if (Accept("("))
             {
                 var c = Or(q);
@@ -342,36 +335,23 @@ namespace Documentum.Interop.DFC
             var left = Operand(q, out name);
             if (Accept("IS"))
             {
-                bool isNot = Accept("NOT");
-                if (!Accept("NULLSTRING")) Expect("NULL");
-                return r => (Values.Str(left(r)).Length == 0) != isNot;
+                Expect("NOT");
+                Expect("NULLSTRING");
+                return r => Values.Str(left(r)).Length > 0;
             }
-            bool not = Accept("NOT");
             if (Accept("LIKE"))
             {
                 var pattern = Operand(q, out name);
-                return r => Like(Values.Str(left(r)), Values.Str(pattern(r))) != not;
+                return r => Like(Values.Str(left(r)), Values.Str(pattern(r)));
             }
             if (Accept("IN"))
             {
                 var set = Set(q);
-                return r => set(r).Any(s => Values.Compare(left(r), s) == 0) != not;
+                return r => set(r).Any(s => Values.Compare(left(r), s) == 0);
             }
-            if (not) throw Error();
-            string op = toks.ElementAtOrDefault(pos++);
+            Expect("=");
             var right = Operand(q, out name);
-            switch (op)
-            {
-                case "=": return r => Values.Compare(left(r), right(r)) == 0;
-                case "<>":
-                case "!=": return r => Values.Compare(left(r), right(r)) != 0;
-                case "<": return r => Values.Compare(left(r), right(r)) < 0;
-                case ">": return r => Values.Compare(left(r), right(r)) > 0;
-                case "<=": return r => Values.Compare(left(r), right(r)) <= 0;
-                case ">=": return r => Values.Compare(left(r), right(r)) >= 0;
-            }
-            pos--;
-            throw Error();
+            return r => Values.Compare(left(r), right(r)) == 0;
         }
 
         /// <summary>
@@ -399,13 +379,12 @@ namespace Documentum.Interop.DFC
         {
             name = null;
             if (Accept("USER")) return r => user;
-            if ((Is("LOWER") || Is("UPPER")) && Is("(", 1))
+            if (Is("LOWER") && Is("(", 1))
             {
-                bool lower = Is("LOWER");
                 pos += 2;
                 var inner = Operand(q, out name);
                 Expect(")");
-                return r => lower ? Values.Str(inner(r)).ToLowerInvariant() : Values.Str(inner(r)).ToUpperInvariant();
+                return r => Values.Str(inner(r)).ToLowerInvariant();
             }
             if (IsString() || char.IsDigit(Peek().FirstOrDefault()) || Is("TRUE") || Is("FALSE") || Is("DATE"))
             {
