@@ -112,13 +112,13 @@ namespace Documentum.Interop.DFC
             Record old = node.Object.Record;
             byte[] data = File.ReadAllBytes(node.FilePath);
             List<Record> versions = db.Versions(old.Str("i_chronicle_id"));
-            string oldLabel = Values.Str(old.List("r_version_label").FirstOrDefault());
+            string oldLabel = old.Str("r_version_label");
             string[] numbers = oldLabel.Split('.');
             string implicitLabel;
             if (false.Equals(old.Get("i_latest_flag")))
             {
                 int branch = 1;
-                while (versions.Any(v => Values.Str(v.List("r_version_label").FirstOrDefault()) == oldLabel + "." + branch + ".0")) branch++;
+                while (versions.Any(v => v.Str("r_version_label") == oldLabel + "." + branch + ".0")) branch++;
                 implicitLabel = oldLabel + "." + branch + ".0";
             }
             else if (node.CheckinVersion == 0) implicitLabel = (int.Parse(numbers[0]) + 1) + ".0";
