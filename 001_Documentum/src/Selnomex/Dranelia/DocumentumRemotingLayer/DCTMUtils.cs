@@ -121,7 +121,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
                     sb.Append(";");
                     log.Debug("FindUser DQL " + sb);
                     q.setDQL(sb.ToString());
-                    rs = q.execute(dmCtx.Session, DF_READ_QUERY);
+                    rs = q.execute(sess, DF_READ_QUERY);
                     while (rs != null && rs.next())
                     {
                         list.Add(MapExternalUser(rs, hasLoginName, docbaseName));

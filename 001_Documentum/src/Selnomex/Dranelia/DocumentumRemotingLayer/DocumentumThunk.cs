@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -23,7 +24,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
     public class DocumentumThunk : IDocumentumThunk {
         protected static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private static readonly Dictionary<string, DmContext> _loginCache = new Dictionary<string, DmContext>();
+        private static readonly ConcurrentDictionary<string, DmContext> _loginCache = new ConcurrentDictionary<string, DmContext>();
 
         public string[] GetDocbaseNames() {
             return LoginHelper.GetDocbaseNames();
@@ -60,7 +61,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                 context.Release(context.Session);
 
             lock (_loginCache) {
-                _loginCache.Remove(sessionId);
+                _loginCache.TryRemove(sessionId, out _);
                 log.Debug("logged out session " + sessionId + ". Total sessions in cache = " + _loginCache.Count);
             }
         }
@@ -185,7 +186,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
             }
             finally {
                 if (node != null) Marshal.ReleaseComObject(node);
-                if (session != null) Marshal.ReleaseComObject(session);
+                if (session != null) context.Release(session);
             }
         }
 
@@ -488,7 +489,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                 Utils.DeleteFileSilent(tempFile);
                 Utils.DeleteDirectorySilent(tempDir);
 
-                if (session != null) Marshal.ReleaseComObject(session);
+                if (session != null) context.Release(session);
             }
         }
 
