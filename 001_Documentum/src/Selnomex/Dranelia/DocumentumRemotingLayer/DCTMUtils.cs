@@ -312,8 +312,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
 
         /// <summary>
         /// Deletes the single participant's task for this review. The queryObj argument is
-        /// overwritten and never released here; a COM reference is left for the caller or garbage
-        /// collection.
+        /// overwritten by a query of its own, which is released here.
         /// </summary>
         public static void DeletePRReviewTask(IDfClientX clientX, IDfSession sess, IDfQuery queryObj, int reviewId, int inboxOwnerId)
         {
@@ -338,6 +337,8 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             }
             finally
             {
+                if (queryObj != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(queryObj);
                 if (coll != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(coll);
             }
@@ -372,6 +373,8 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             }
             finally
             {
+                if (queryObj != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(queryObj);
                 if (coll != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(coll);
             }
@@ -391,7 +394,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             {
                 log.Debug("Sync PR_Review_Task reviewid: " + reviewId + ", ownerid: " + inboxOwnerId
                     + ", ownerref: " + inboxOwnerRef);
-                // queryObj is still null here; GetPRReviewTaskId builds and keeps its own query
+                // queryObj is still null here; GetPRReviewTaskId builds and releases its own query
                 // object.
                 string rObjId = GetPRReviewTaskId(clientX, sess, queryObj, reviewId, inboxOwnerId);
                 if (rObjId == null)

@@ -210,7 +210,6 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                 log.Debug("Got id to export: " + objIdToExport.getId());
 
                 sobj = (IDfSysObject)session.getObject(objIdToExport);
-                versionTreeLabels = session.getVersionTreeLabels(sobj.getChronicleId());
                 var strObjName = sobj.apiGet("get", "object_name");
                 log.Debug("Got sobj:" + strObjName);
 
@@ -295,11 +294,13 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                 if (coll.next()) {
                     return coll.getString("r_object_id");
                 }
-                coll.close();
             }
             finally {
                 if (query != null) Marshal.ReleaseComObject(query);
-                if (coll != null) Marshal.ReleaseComObject(coll);
+                if (coll != null) {
+                    coll.close();
+                    Marshal.ReleaseComObject(coll);
+                }
                 if (session != null) context.Release(session);
             }
             return null;
@@ -365,7 +366,9 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                 else {
                     if (!string.IsNullOrEmpty(renditionFormat)) {
                         // export to rendition rather than the actual content
+                        var contentFormat = format;
                         format = session.getFormat(renditionFormat);
+                        Marshal.ReleaseComObject(contentFormat);
                         var fname = sobj.getObjectName();
                         fname = Path.GetFileNameWithoutExtension(fname);
                         fname = fname + "." + format.getDOSExtension();
@@ -702,6 +705,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
             }
             catch (Exception ex) {
                 log.Error("Delete external PR Inbox items failed ", ex);
+                throw;
             }
             finally {
                 if (session != null) context.Release(session);

@@ -182,9 +182,13 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             {
                 if (superSessMgr != null && superSes != null)
                 {
-                    // The superuser session is released, but its session manager is neither
-                    // released nor returned.
+                    // The superuser session goes back to its session manager, which is then
+                    // released: only the user's session manager is returned.
                     superSessMgr.release(superSes);
+                }
+                if (superSessMgr != null)
+                {
+                    Marshal.ReleaseComObject(superSessMgr);
                 }
             }
         }

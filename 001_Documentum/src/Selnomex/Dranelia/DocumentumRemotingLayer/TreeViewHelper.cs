@@ -271,9 +271,12 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
         private static readonly StringDictionary _formatMappings = new StringDictionary();
         public static string GetFileExtensionFromFormat(IDfSession sess, string formatName)
         {
-            if (_formatMappings.ContainsKey(formatName))
+            lock (_formatMappings)
             {
-                return _formatMappings[formatName];
+                if (_formatMappings.ContainsKey(formatName))
+                {
+                    return _formatMappings[formatName];
+                }
             }
             IDfFormat dfformat = null;
             try
@@ -282,8 +285,11 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
                 // A missing format is not cached, so each later call queries the repository again.
                 if (dfformat != null)
                 {
-                    _formatMappings[formatName] = dfformat.getDOSExtension();
-                    return _formatMappings[formatName];
+                    lock (_formatMappings)
+                    {
+                        _formatMappings[formatName] = dfformat.getDOSExtension();
+                        return _formatMappings[formatName];
+                    }
                 }
                 log.Warn("No docFormat found for formatName " + formatName);
                 return null;
