@@ -527,7 +527,6 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             log.Debug("Get common pr_review_task DQL REMOVE clause for reviewid: " + reviewId);
             int i;
             StringBuilder sb = new StringBuilder();
-            sb.Append("");
             for (i = totParticipants; i > currParticipants; i--)
             {
                 sb.Append(" REMOVE participants[" + (i - 1) + "] ");
@@ -574,7 +573,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
                 // run on the same session.
                 if (coll != null)
                     coll.close();
-                foreach (int inboxOwnerId in rowsToDelete.ToArray())
+                foreach (int inboxOwnerId in rowsToDelete)
                 {
                     DeletePRReviewTask(clientX, sess, queryObj, reviewId, inboxOwnerId);
                     rowCount++;

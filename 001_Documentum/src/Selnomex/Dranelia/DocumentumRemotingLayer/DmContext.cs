@@ -21,7 +21,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
 		static DmContext()
 		{
 			try {
-				clientX = new Documentum.Interop.DFC.DfClientX() as Documentum.Interop.DFC.IDfClientX;
+				clientX = new Documentum.Interop.DFC.DfClientX();
 				localClient = clientX.getLocalClient();
 			}	catch(Exception) {
 				clientX = null;
@@ -46,7 +46,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
 			get	
 			{
 				if(clientX == null) {
-					clientX = new Documentum.Interop.DFC.DfClientX() as Documentum.Interop.DFC.IDfClientX;
+					clientX = new Documentum.Interop.DFC.DfClientX();
 				}
 
 				return clientX;
@@ -168,8 +168,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
 				}
 
 				try	{
-					Documentum.Interop.DFC.IDfSession session = mgr.getSession(repository);
-					return session;
+					return mgr.getSession(repository);
 				} catch (Exception e) {
 					log.Warn("Unable to get documentum session", e);	
 					return null;

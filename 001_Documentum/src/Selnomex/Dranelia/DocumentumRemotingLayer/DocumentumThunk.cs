@@ -210,8 +210,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                 log.Debug("Got id to export: " + objIdToExport.getId());
 
                 sobj = (IDfSysObject)session.getObject(objIdToExport);
-                var strObjName = sobj.apiGet("get", "object_name");
-                log.Debug("Got sobj:" + strObjName);
+                log.Debug("Got sobj:" + sobj.apiGet("get", "object_name"));
 
                 format = sobj.getFormat();
                 if (format != null) {
@@ -327,8 +326,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                 log.Debug("Got id to export: " + objIdToExport.getId());
 
                 sobj = (IDfSysObject)session.getObject(objIdToExport);
-                var strObjName = sobj.apiGet("get", "object_name");
-                log.Debug("Got sobj:" + strObjName);
+                log.Debug("Got sobj:" + sobj.apiGet("get", "object_name"));
 
                 format = sobj.getFormat();
                 fileContent.ContentType = format.getMIMEType();
@@ -910,9 +908,9 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
             // HACK for null and empty doc titles 
             if (String.IsNullOrWhiteSpace(docNode.Title))
             {
-                docNode.Title = Selnomex.Dranelia.Common.FileUtils.SanitizeFileName(coll.getString("object_name"));
+                docNode.Title = FileUtils.SanitizeFileName(coll.getString("object_name"));
             }
-            docNode.Title = Selnomex.Dranelia.Common.FileUtils.SanitizeFileName(docNode.Title);
+            docNode.Title = FileUtils.SanitizeFileName(docNode.Title);
 
             if (docNode.IsVirtualDocument) {
                 // coll returns chronicle id 
@@ -945,7 +943,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
 
             docNode.ExtRef = Selnomex.Dranelia.SystemConnectorCommon.TreeViewHelper.MakeNodeValue(docId,
                 docNode.IsVirtualDocument ? "virtual document" : docNode.DocType);
-            docNode.FileName = Selnomex.Dranelia.Common.FileUtils.SanitizeFileName(coll.getString("object_name"));
+            docNode.FileName = FileUtils.SanitizeFileName(coll.getString("object_name"));
             docNode.FileExtension = docNode.IsVirtualDocument
                 ? "vdoc"
                 : TreeViewHelper.GetFileExtensionFromFormat(sess, docNode.ContentType);
@@ -1000,7 +998,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
         public string CreateAuditTrailEntry(string sessionId, string objectId, string eventName, string eventSource, string string1, string string2, string string3, string string4, string string5, string userName) {
             IDfId objIdToExport = null;
             IDfSession session = null;
-            var context = (DmContext)null;
+            DmContext context = null;
             IDfPersistentObject newAuditRec = null;
             try {
                 context = _loginCache[sessionId];

@@ -195,18 +195,14 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
 
         private static IDfSessionManager createSessionManager()
         {
-            IDfClientX clientx
-                                 = new DfClientX() as IDfClientX;
+            IDfClientX clientx = new DfClientX();
             IDfClient dfClient = clientx.getLocalClient();
-            IDfSessionManager sessMgr =
-               dfClient.newSessionManager();
-
-            return sessMgr;
+            return dfClient.newSessionManager();
         }
         private static void addIdentity(IDfSessionManager sm, string username, string password, string repoName)
         {
             // Each call creates its own DfClientX rather than using the shared DmContext.ClientX.
-            IDfClientX clientx = new DfClientX() as IDfClientX;
+            IDfClientX clientx = new DfClientX();
             IDfLoginInfo li = clientx.getLoginInfo();
             li.setUser(username);
             li.setPassword(password);

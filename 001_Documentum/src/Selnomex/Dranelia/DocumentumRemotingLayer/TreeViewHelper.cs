@@ -100,7 +100,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             try
             {
                 IDfClientX clientX = DmContext.ClientX;
-                StringBuilder sb = new StringBuilder((docQuery.Length) + 20);
+                StringBuilder sb = new StringBuilder(docQuery.Length + 20);
                 // type must not be null; an unknown type returns null before any query is built.
                 if (type.Equals("dm_document"))
                 {
@@ -187,7 +187,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             try
             {
                 IDfClientX clientX = DmContext.ClientX;
-                StringBuilder sb = new StringBuilder((TreeViewHelper.singleDocQuery.Length) + 20);
+                StringBuilder sb = new StringBuilder(TreeViewHelper.singleDocQuery.Length + 20);
                 sb.Append(TreeViewHelper.singleDocQuery);
                 sb.Append(EscapeDqlLiteral(docId));
                 sb.Append(TreeViewHelper.singleDocQueryEnd);
@@ -346,12 +346,11 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
             IDfId oidToExport = clientXLocal.getId(docid); // object id
             log.Debug("session id is " + sess.getSessionId());
             log.Debug("Got id to export: " + oidToExport.getId());
-            object dfObj = sess.getObject(oidToExport);
-            log.Debug("Extracting object of type " + dfObj.GetType().Name);
+            IDfPersistentObject obj = sess.getObject(oidToExport);
+            log.Debug("Extracting object of type " + obj.GetType().Name);
 
-            // The casts throw InvalidCastException when the id names an object that is not a
+            // The cast throws InvalidCastException when the id names an object that is not a
             // sysobject.
-            IDfPersistentObject obj = (IDfPersistentObject)dfObj;
             log.Debug("Loading object of type " + obj.getType().getName());
 
             objToExport = (IDfSysObject)obj;

@@ -310,16 +310,13 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer.content
                 StringBuilder qryDQL = new StringBuilder();
                 qryDQL.Append("select name from dm_format where mime_type='");
                 qryDQL.Append(TreeViewHelper.EscapeDqlLiteral(mimeType)).Append("'");
-                string DQL = qryDQL.ToString();
-
-                qry.setDQL(DQL);
+                qry.setDQL(qryDQL.ToString());
                 // Only the first matching format name is returned, so a MIME type mapped to
                 // several formats yields whichever row comes first.
                 coll = qry.execute(dfSess, DfQueryConstants.DF_READ_QUERY);
                 if (coll.next())
                 {
-                    string strContentType = coll.getString("name");
-                    return strContentType;
+                    return coll.getString("name");
                 }
                 else
                 {
@@ -374,11 +371,9 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer.content
 
                 while (coll.next())
                 {
-                    string strContentType = coll.getString("r_type_name");
-                    arrList.Add(strContentType);
+                    arrList.Add(coll.getString("r_type_name"));
                 }
-                string[] supertypes = (string[])arrList.ToArray(System.Type.GetType("System.String"));
-                return supertypes;
+                return (string[])arrList.ToArray(typeof(string));
             }
             catch (Exception e)
             {
