@@ -342,7 +342,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                         if (string.IsNullOrEmpty(userToCheckPermissionsFor) == false) {
                             var username = _loginCache[userToCheckPermissionsFor].Username;
                             var errMess = HasUserRequiredPermissionOnDocument(userToCheckPermissionsFor, objId, username,
-                                5);
+                                DCTMUtils.VERSION_PERMIT);
                             if (!string.IsNullOrEmpty(errMess)) {
                                 throw new Exception("User " + username +
                                                     " has insufficient privilege to check out this document");

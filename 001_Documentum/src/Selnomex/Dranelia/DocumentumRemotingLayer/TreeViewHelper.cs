@@ -144,8 +144,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
                 query = clientX.getQuery();
                 query.setDQL(sb.ToString());
                 log.Debug("TreeViewHelper: getChildren" + sb);
-                // A query type of 0 is passed to execute.
-                docs = query.execute(sess, 0);
+                docs = query.execute(sess, DfQueryConstants.DF_READ_QUERY);
                 return docs;
             }
             catch (Exception e)
@@ -194,7 +193,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
                 query = clientX.getQuery();
                 query.setDQL(sb.ToString());
                 log.Debug("TreeViewHelper: getSingleDocument" + sb);
-                dfcoll = query.execute(sess, 0);
+                dfcoll = query.execute(sess, DfQueryConstants.DF_READ_QUERY);
                 return dfcoll;
             }
             catch (Exception e)
@@ -236,7 +235,7 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer
                 IDfClientX clientX = DmContext.ClientX;
                 query = clientX.getQuery();
                 query.setDQL(cabQuery);
-                cabs = query.execute(sess, 0);
+                cabs = query.execute(sess, DfQueryConstants.DF_READ_QUERY);
                 return cabs;
             }
             catch (Exception e)
