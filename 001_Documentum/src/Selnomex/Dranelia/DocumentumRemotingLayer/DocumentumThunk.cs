@@ -38,8 +38,8 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
             DmContext retval = LoginHelper.Authenticate(userName, password, domain, userArg1);
             if (retval == null) return null;
             // create session id
-            var CryptoRandom = new CryptoRandom();
-            Guid sessionId = CryptoRandom.GetGuid();
+            var cryptoRandom = new CryptoRandom();
+            Guid sessionId = cryptoRandom.GetGuid();
             lock (_loginCache) {
                 _loginCache[sessionId.ToString()] = retval;
                 log.Debug("logged in session " + sessionId + ". Total sessions in cache = " + _loginCache.Count);
@@ -148,8 +148,8 @@ namespace Selnomex.Dranelia.DocumentumRemotingLayer {
                 session = ctx.SessMgr.getSession(repoName);
 
                 ctx.Username = session.getUserByOSName(username, "").getUserName();
-                var CryptoRandom = new CryptoRandom();
-                Guid sessionId = CryptoRandom.GetGuid();
+                var cryptoRandom = new CryptoRandom();
+                Guid sessionId = cryptoRandom.GetGuid();
                 _loginCache[sessionId.ToString()] = ctx;
 
                 return sessionId.ToString();
